@@ -866,8 +866,8 @@ namespace WMS
         {
             Erro.Clear();
             DataSet dsWms = new DataSet();
-            // This local DbAccess hides the class field for the rest of the method.
-            DbAccess dbAcess = new DbAccess();
+            // This local DbAcesso hides the class field for the rest of the method.
+            DbAcesso dbAcess = new DbAcesso();
 
             Sql = "SELECT * FROM wms_compara_saldo_datasul WHERE DtBase='"+Funcoes.getDataSql(DataRef)+"' ";
             dsWms = dbAcess.execSql(Sql, "sqlserver");
@@ -897,7 +897,7 @@ namespace WMS
         public string getFamiliaItem(string item)
         {
             Erro.Clear();
-            DbAccess dbAcess = new DbAccess();
+            DbAcesso dbAcess = new DbAcesso();
             DataSet ds = new DataSet();
 
             Sql = @"SELECT f.descricao from ldp_item i 
@@ -1116,15 +1116,6 @@ SELECT * FROM ldp_movto_estoq me
 
             dsDts = dbAcess.execSql(Sql, "sqlserver");
 
-            // marca com "*" os documentos de devolução
-            for (int i = 0; i < dsDts.Tables[1].Rows.Count; i++)
-            {
-                dsDts.Tables[1].Rows[i]["NroDocto"] = dsDts.Tables[1].Rows[i]["NroDocto"] + "*";
-                dsDts.Tables[1].Rows[i].AcceptChanges();
-            }
-
-            dsDts.Tables[0].Merge(dsDts.Tables[1]);
-
             if (dbAcess.Erros.Count > 0)
             {
                 Erro.Add("Relatorios.RetornaEntradasDatasul [Datasul]: " + dbAcess.Erros[0]);
@@ -1136,6 +1127,15 @@ SELECT * FROM ldp_movto_estoq me
                 Erro.Add("Relatorios.RetornaEntradasDatasul [Datasul]: Erro Execução SQL");
                 return null;
             }
+
+            // marca com "*" os documentos de devolução
+            for (int i = 0; i < dsDts.Tables[1].Rows.Count; i++)
+            {
+                dsDts.Tables[1].Rows[i]["NroDocto"] = dsDts.Tables[1].Rows[i]["NroDocto"] + "*";
+                dsDts.Tables[1].Rows[i].AcceptChanges();
+            }
+
+            dsDts.Tables[0].Merge(dsDts.Tables[1]);
 
             if (dsDts.Tables[0].Rows.Count == 0)
                 return null;
