@@ -1588,6 +1588,12 @@ SELECT OS.CdOrdemServico as 'cd-os-wms'
 
                 ds2 = DbConnEms2Espe.ExecSql(Sql, "ems2espe", "sqlserver");
 
+                if (DbConnEms2Espe.Erro.Count > 0)
+                {
+                    Erro.Add("Relatorios.EnviaEstoqueWmsDatasul [Datasul]: " + DbConnEms2Espe.Erro[0]);
+                    return false;
+                }
+
                 // One row per item and date: insert when absent, otherwise overwrite the quantity
                 // with the current balance.
                 if (ds2.Tables[0].Rows.Count == 0)
