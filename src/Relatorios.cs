@@ -1635,7 +1635,7 @@ SELECT OS.CdOrdemServico as 'cd-os-wms'
         /// Each row is deleted and then inserted, so running it again for the same range gives the
         /// same rows instead of duplicates.
         /// </summary>
-        public bool EqualizaRetornoEmbarque(DbAcessoProgress DbConnEms2EspeW, DbAcessoProgress DbConnEmswEspe, DateTime dataIni)
+        public bool EqualizaRetornoEmbarque(DbAcessoProgress DbConnEms2EspeW, DbAcessoProgress DbConnEms2Espe, DateTime dataIni)
         {
             //base wms
             DataSet ds = new DataSet();
