@@ -1369,8 +1369,8 @@ SELECT * FROM ldp_movto_estoq me
      '" + Funcoes.getDataSql(Funcoes.convData(ds.Tables[0].Rows[i]["fabricacao"])) + @"',
      '" + Funcoes.getDataSql(Funcoes.convData(ds.Tables[0].Rows[i]["dtEstoque"])) + @"',
      'AC1', 
-     " + Funcoes.getString(ds.Tables[0].Rows[i]["qtdecx"]).ToString().Replace(",", ".") + @",
-     " + Funcoes.getString(ds.Tables[0].Rows[i]["qtdekg"]).ToString().Replace(",", ".") + @") ";
+     " + Funcoes.getString(ds.Tables[0].Rows[i]["qtdecx"]).Replace(",", ".") + @",
+     " + Funcoes.getString(ds.Tables[0].Rows[i]["qtdekg"]).Replace(",", ".") + @") ";
 
                     DbConnEms2EspeW.Update(Sql, "ems2espe", "sqlserver");
 
@@ -1425,7 +1425,7 @@ SELECT * FROM ldp_movto_estoq me
             {
                 // cd-localiz takes the location nickname DsApelido. Tickets with no stored
                 // location give empty depot and location through the LEFT JOIN.
-                Sql = @"INSERT INTO pub.[ld-estoque-wms-ticket]    ([ticket], [it-codigo], [qtde-kg], [qtde-cx], [fabricacao], [entrada], [cd-deposito], [cd-localiz])  VALUES    (" + Funcoes.getInt(ds.Tables[0].Rows[i]["Ticket"]) + @",     '" + Funcoes.getString(ds.Tables[0].Rows[i]["itCodigo"]).Replace("'", "''") + @"',     " + Funcoes.getString(ds.Tables[0].Rows[i]["qtdekg"]).ToString().Replace(",", ".") + @",     " + Funcoes.getString(ds.Tables[0].Rows[i]["qtdecx"]).ToString().Replace(",", ".") + @",     '" + Funcoes.getDataSql(Funcoes.convData(ds.Tables[0].Rows[i]["fabricacao"])) + @"',     '" + Funcoes.getDataSql(Funcoes.convData(ds.Tables[0].Rows[i]["entrada"])) + @"',     '" + Funcoes.getString(ds.Tables[0].Rows[i]["cdDeposito"]).Replace("'", "''") + @"',     '" + Funcoes.getString(ds.Tables[0].Rows[i]["dsApelido"]).Replace("'", "''") + @"' ) ";
+                Sql = @"INSERT INTO pub.[ld-estoque-wms-ticket]    ([ticket], [it-codigo], [qtde-kg], [qtde-cx], [fabricacao], [entrada], [cd-deposito], [cd-localiz])  VALUES    (" + Funcoes.getInt(ds.Tables[0].Rows[i]["Ticket"]) + @",     '" + Funcoes.getString(ds.Tables[0].Rows[i]["itCodigo"]).Replace("'", "''") + @"',     " + Funcoes.getString(ds.Tables[0].Rows[i]["qtdekg"]).Replace(",", ".") + @",     " + Funcoes.getString(ds.Tables[0].Rows[i]["qtdecx"]).Replace(",", ".") + @",     '" + Funcoes.getDataSql(Funcoes.convData(ds.Tables[0].Rows[i]["fabricacao"])) + @"',     '" + Funcoes.getDataSql(Funcoes.convData(ds.Tables[0].Rows[i]["entrada"])) + @"',     '" + Funcoes.getString(ds.Tables[0].Rows[i]["cdDeposito"]).Replace("'", "''") + @"',     '" + Funcoes.getString(ds.Tables[0].Rows[i]["dsApelido"]).Replace("'", "''") + @"' ) ";
 
                 DbConnEms2EspeW.Update(Sql, "ems2espe", "sqlserver");
 
@@ -1532,7 +1532,7 @@ SELECT OS.CdOrdemServico as 'cd-os-wms'
             {
                 // nr-docto drops quotes, ordinal signs, degree signs and spaces from the document
                 // text. nr-docto-wms keeps the text with only quotes removed.
-                Sql = @"INSERT INTO pub.[ld-os-wms]    ([nr-os-wms],[nr-docto],[dt-trans],[it-codigo],[desc-item],[qtde],[peso-bruto],[peso-liq],[tipo-trans],[nr-docto-wms])  VALUES    ("+Funcoes.getInt(ds.Tables[0].Rows[i]["cd-os-wms"])+@",     '"+Funcoes.getString(ds.Tables[0].Rows[i]["ds-docto"]).ToString().Replace("'","").ToString().Replace("º","").ToString().Replace("°","").ToString().Replace(" ","")+@"',     '"+Funcoes.getDataSql(Funcoes.convData(ds.Tables[0].Rows[i]["dt-trans"]))+@"',     '"+Funcoes.getString(ds.Tables[0].Rows[i]["it-codigo"]).Replace("'", "''")+@"',     '"+Funcoes.getString(ds.Tables[0].Rows[i]["desc-item"]).Replace("'", "''")+@"',     "+Funcoes.getString(ds.Tables[0].Rows[i]["qtde"]).ToString().Replace(",",".")+@",     "+Funcoes.getString(ds.Tables[0].Rows[i]["qtde-peso-bruto"]).ToString().Replace(",",".")+@",     "+Funcoes.getString(ds.Tables[0].Rows[i]["qtde-peso-liq"]).ToString().Replace(",","." )+@",     '"+Convert.ToChar(ds.Tables[0].Rows[i]["tipo-trans"])+@"',     '"+Funcoes.getString(ds.Tables[0].Rows[i]["ds-docto"]).ToString().Replace("'", "") +@"') ";
+                Sql = @"INSERT INTO pub.[ld-os-wms]    ([nr-os-wms],[nr-docto],[dt-trans],[it-codigo],[desc-item],[qtde],[peso-bruto],[peso-liq],[tipo-trans],[nr-docto-wms])  VALUES    ("+Funcoes.getInt(ds.Tables[0].Rows[i]["cd-os-wms"])+@",     '"+Funcoes.getString(ds.Tables[0].Rows[i]["ds-docto"]).Replace("'","").Replace("º","").Replace("°","").Replace(" ","")+@"',     '"+Funcoes.getDataSql(Funcoes.convData(ds.Tables[0].Rows[i]["dt-trans"]))+@"',     '"+Funcoes.getString(ds.Tables[0].Rows[i]["it-codigo"]).Replace("'", "''")+@"',     '"+Funcoes.getString(ds.Tables[0].Rows[i]["desc-item"]).Replace("'", "''")+@"',     "+Funcoes.getString(ds.Tables[0].Rows[i]["qtde"]).Replace(",",".")+@",     "+Funcoes.getString(ds.Tables[0].Rows[i]["qtde-peso-bruto"]).Replace(",",".")+@",     "+Funcoes.getString(ds.Tables[0].Rows[i]["qtde-peso-liq"]).Replace(",","." )+@",     '"+Convert.ToChar(ds.Tables[0].Rows[i]["tipo-trans"])+@"',     '"+Funcoes.getString(ds.Tables[0].Rows[i]["ds-docto"]).Replace("'", "") +@"') ";
 
                 DbConnEms2EspeW.Update(Sql, "ems2espe", "sqlserver");
 
